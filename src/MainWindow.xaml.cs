@@ -944,7 +944,7 @@ namespace 网络参数配置MQTT对接
             //数据包间隔时间
             if (Cb_UdpDataIsEnable.IsChecked == true)
             {
-                if (int.Parse(Cb_UdpDataTime.Text) > 16)
+                if (int.Parse(Cb_UdpDataTime.Text) > 15)
                 {
                     sendata = Convert.ToString(int.Parse(Cb_UdpDataTime.Text), 16);
                 }
@@ -955,7 +955,7 @@ namespace 网络参数配置MQTT对接
                 data[9] = "01" + mac + "F1 " + sendata + "FFFFFF";
             }
             //测试数据超时时间
-            if (int.Parse(Cb_UdpTestTime.Text) > 16)
+            if (int.Parse(Cb_UdpTestTime.Text) > 15)
             {
                 sendata = Convert.ToString(int.Parse(Cb_UdpTestTime.Text), 16);
             }
@@ -1287,9 +1287,10 @@ namespace 网络参数配置MQTT对接
                 case "04": Cmb_UdpWorkType.SelectedIndex = 4; break;
                 case "05": Cmb_UdpWorkType.SelectedIndex = 6; break;
                 case "06": Cmb_UdpWorkType.SelectedIndex = 1; break;
-                case "07": Cmb_UdpWorkType.SelectedIndex = 10; break;
-                case "09": Cmb_UdpWorkType.SelectedIndex = 11; break;
-                case "0A": Cmb_UdpWorkType.SelectedIndex = 12; break;
+                case "07": Cmb_UdpWorkType.SelectedIndex = 7; break;
+                case "09": Cmb_UdpWorkType.SelectedIndex = 8; break;
+                case "0A": Cmb_UdpWorkType.SelectedIndex = 9; break;
+                case "0B": Cmb_UdpWorkType.SelectedIndex = 10; break;
             }
             if (data[0].Substring(4, 2) == "08")
             {
