@@ -156,7 +156,7 @@ namespace 网络参数配置MQTT对接
         private void ReadDelay(object time)
         {
             Thread.Sleep((int)time);
-            Scanfalg = false;
+            ReadParmFlag = false;
         }
 
         private void Cmb_UdpNetIp_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -173,7 +173,7 @@ namespace 网络参数配置MQTT对接
             }
             catch (Exception ex)
             {
-                if (ex.Message == "通常每个套接字地址(协议/网络地址/端口)只允许使用一次。") ZdfFlatUI.ZMessageBox.Show("广播60001端口已被占用，如要正常使用配网功能，需解除占用，重新打开此软件。", "错误提示", ZdfFlatUI.EnumPromptType.Error);
+                if ((ex as SocketException)?.SocketErrorCode == SocketError.AddressAlreadyInUse) ZdfFlatUI.ZMessageBox.Show("广播60001端口已被占用，如要正常使用配网功能，需解除占用，重新打开此软件。", "错误提示", ZdfFlatUI.EnumPromptType.Error);
             }
 
         }
@@ -263,7 +263,7 @@ namespace 网络参数配置MQTT对接
                     case "F5010D0A": DevUpIdFlag = true; break;
                     case "F6010D0A": DevReFlag = true; break;
                     case "F9010D0A": DevQosFlag = true; break;
-                    case "14010D0A": DevUpDataTime = true; break;
+                    case "14010D0A": DevDebugFlag = true; break;
                         
                 }
             }
@@ -652,6 +652,7 @@ namespace 网络参数配置MQTT对接
             if (!string.IsNullOrEmpty(data[12])) SendParam(ref DevHeartbeatFlag, "心跳信号", data[12]);
             if (!string.IsNullOrEmpty(data[13])) if (!SendParam(ref DevIDFlag, "设备ID", data[13])) return;
             if (!string.IsNullOrEmpty(data[14])) if (!SendParam(ref DevMqttDataFlag, "MQTT参数", data[14])) return;
+            SendParam(ref DevDebugFlag, "调试设置", data[15]);
             if (!string.IsNullOrEmpty(data[21])) SendParam(ref DevUpIdFlag, "上传ID", data[21]);
             SendParam(ref DevDnsIpFlag, "Dns服务IP", data[16]);
             SendParam(ref DevDnsFlag, "域名", data[17]);
@@ -667,7 +668,7 @@ namespace 网络参数配置MQTT对接
             string[] data = new string[26];
             if (!(Cmb_UdpWorkType.SelectedIndex != 0 && Cmb_UdpWorkType.SelectedIndex != 1 && Cmb_UdpWorkType.SelectedIndex != 3) || Cmb_UdpWorkType.SelectedIndex == 5)
             {
-                if (!Regex.IsMatch(Tb_UdpDevTargetIp.Text, @"((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}"))
+                if (!Regex.IsMatch(Tb_UdpDevTargetIp.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
                 {
                     Tb_UdpDevTargetIp.Text = "192.168.0.18";
                 }
@@ -679,30 +680,30 @@ namespace 网络参数配置MQTT对接
             }           
             string mac = Mac;
             //判断数据是否合法
-            if (!Regex.IsMatch(Tb_UdpDevIp.Text, @"((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}"))
+            if (!Regex.IsMatch(Tb_UdpDevIp.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
             {
                 ZdfFlatUI.ZMessageBox.Show("设备IP格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
             if (Cb_DNSIsEnable.IsChecked == true)
             {
-                if (!Regex.IsMatch(Tb_DnsServiceIp.Text, @"((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}"))
+                if (!Regex.IsMatch(Tb_DnsServiceIp.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
                 {
                     ZdfFlatUI.ZMessageBox.Show("DNS服务IP格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                     return data;
                 }
             }
-            if (!Regex.IsMatch(Tb_UdpDevMask.Text, @"((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}"))
+            if (!Regex.IsMatch(Tb_UdpDevMask.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
             {
                 ZdfFlatUI.ZMessageBox.Show("设备子网掩码格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
-            if (!Regex.IsMatch(Tb_UdpDevGateway.Text, @"((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}"))
+            if (!Regex.IsMatch(Tb_UdpDevGateway.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
             {
                 ZdfFlatUI.ZMessageBox.Show("设备网关格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
-            if (!Regex.IsMatch(Tb_UdpDevTargetIp.Text, @"((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}"))
+            if (!Regex.IsMatch(Tb_UdpDevTargetIp.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
             {
                 ZdfFlatUI.ZMessageBox.Show("设备远程格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
@@ -737,7 +738,7 @@ namespace 网络参数配置MQTT对接
                     return data;
                 }
             }
-            if (!Regex.IsMatch(Cb_UdpTestTime.Text, @"^[1-9]\d*|0$"))
+            if (!Regex.IsMatch(Cb_UdpTestTime.Text, @"^([1-9]\d*|0)$"))
             {
                 ZdfFlatUI.ZMessageBox.Show("数据检测时间格式不对，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
@@ -977,7 +978,7 @@ namespace 网络参数配置MQTT对接
                 }
                 else
                 {
-                    idl = Cmb_UdpDevID.Text.Length;
+                    idl = System.Text.Encoding.GetEncoding("GB2312").GetByteCount(Cmb_UdpDevID.Text);
                     sendata = Utils.Utils.bytesToHex(System.Text.Encoding.GetEncoding("GB2312").GetBytes(Cmb_UdpDevID.Text));
                 }
                 if (idl > 15)
@@ -988,7 +989,7 @@ namespace 网络参数配置MQTT对接
 
             if (Cb_UdpMqttIsEnable.IsChecked == true)//mqtt参数
             {
-                string stdata = "44AA" + Utils.Utils.AsciiToHex(Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 17, 17).Replace("-", ""));
+                string stdata = "44AA" + Utils.Utils.AsciiToHex(Lb_DevList.SelectedItem == null ? "000000000000" : Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 17, 17).Replace("-", ""));
                 string Len = Convert.ToString(Tb_UdpMqttUserName.Text.Length, 16).PadLeft(2, '0');
                 string Hex = Utils.Utils.AsciiToHex(Tb_UdpMqttUserName.Text).PadRight(200, '0');//mqtt 服务器用户名
                 stdata = stdata + Len + Hex;
@@ -1242,7 +1243,9 @@ namespace 网络参数配置MQTT对接
         {
             if(CmbDevDataName.SelectedIndex > -1)
             {
-                devDatas[CmbDevDataName.SelectedIndex].Data = GetUdpDevValue("");
+                string[] data = GetUdpDevValue("");
+                if (string.IsNullOrEmpty(data[0])) return;
+                devDatas[CmbDevDataName.SelectedIndex].Data = data;
                 Utils.Utils.Devices = devDatas;//保存
                 MessageBox.Show("保存方案成功");
             }
@@ -1253,6 +1256,7 @@ namespace 网络参数配置MQTT对接
             DevData devData = new DevData();
             devData.Name = Tb_DevDataName.Text;
             devData.Data = GetUdpDevValue("");
+            if (string.IsNullOrEmpty(devData.Data[0])) return;
             devDatas.Add(devData);
             Utils.Utils.Devices = devDatas;//保存
             CmbDevDataName.Items.Add(devData.Name);

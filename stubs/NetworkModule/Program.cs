@@ -96,6 +96,7 @@ namespace NetworkModule
                     break;
                 case 0x12: Array.Copy(p, 0, block, 180, p[0] + 1); break;//设备ID
                 case 0xF5: block[4] = p[0]; break;//上传ID方式
+                case 0x14: block[3] = p[0]; break;//调试设置
                 case 0x19: Array.Copy(p, 0, block, 28, 4); break;//DNS服务器IP
                 case 0x20://域名：前48字节从131起，其余从212起
                     block[130] = p[0];
