@@ -708,7 +708,7 @@ namespace 网络参数配置MQTT对接
                 ZdfFlatUI.ZMessageBox.Show("设备远程格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
-            if (!Regex.IsMatch(Tb_UdpDevProt.Text, "^[1-9]\\d*$"))
+            if (!Regex.IsMatch(Tb_UdpDevProt.Text, "^[1-9]\\d*$") || !Utils.Utils.IsMuber(Tb_UdpDevProt.Text, 1, 65535))
             {
                 ZdfFlatUI.ZMessageBox.Show("设备端口号格式不对，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
@@ -747,6 +747,16 @@ namespace 网络参数配置MQTT对接
                 if (int.Parse(Cb_UdpTestTime.Text) > 255)
             {
                 ZdfFlatUI.ZMessageBox.Show("数据检测时间时间过大，时间范围0~255", "错误提示", ZdfFlatUI.EnumPromptType.Error);
+                return data;
+            }
+            if (!Utils.Utils.IsMuber(Cb_UdpDevHeartTime.Text, 0, 255))
+            {
+                ZdfFlatUI.ZMessageBox.Show("心跳间隔时间格式不对，时间范围0~255", "错误提示", ZdfFlatUI.EnumPromptType.Error);
+                return data;
+            }
+            if (CbIsReEnable.IsChecked == true && !Utils.Utils.IsMuber(TbReTime.Text, 0, 255))
+            {
+                ZdfFlatUI.ZMessageBox.Show("定时重启时间格式不对，时间范围0~255", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
             if (Cb_UdpDevMacIsEnable.IsChecked == true)
