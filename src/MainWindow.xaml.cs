@@ -21,7 +21,7 @@ namespace 网络参数配置MQTT对接
         private UdpClient UdpClient;
         private Thread UdpreadThread;
         private bool SendCharFlag = false;
-        private bool Scanfalg = false;
+        private bool ScanFlag = false;
         private bool sendflag = false;
         private bool DevIpFlag = false;
         private bool DevMaskFlag = false;
@@ -90,7 +90,7 @@ namespace 网络参数配置MQTT对接
         {
             Tb_UdpTip.Text = "开始扫描";
             Lb_DevList.Items.Clear();
-            Scanfalg = true;
+            ScanFlag = true;
             Btn_SetDevParam.IsEnabled = false;
             Btn_ReadDevParam.IsEnabled = false;
             //广播扫描                   
@@ -110,7 +110,7 @@ namespace 网络参数配置MQTT对接
                 Thread.Sleep(500);
             }
             Thread.Sleep(500);
-            Scanfalg = false;
+            ScanFlag = false;
             this.Dispatcher.Invoke(new Action(() =>
             {
                 if (DevList.Count > 0)
@@ -131,7 +131,7 @@ namespace 网络参数配置MQTT对接
             {
                 IPEndPoint iep = new IPEndPoint(IPAddress.Broadcast, 60000);
                 Debug.WriteLine(value);
-                byte[] data = Utils.Utils.strToToHexByte((string)value);
+                byte[] data = Utils.Utils.strToHexByte((string)value);
                 UdpClient.Send(data, data.Length, iep);
             }
             catch (Exception)
@@ -151,7 +151,7 @@ namespace 网络参数配置MQTT对接
         private void Delay(object time)
         {
             Thread.Sleep((int)time);
-            Scanfalg = false;
+            ScanFlag = false;
         }
         private void ReadDelay(object time)
         {
@@ -232,7 +232,7 @@ namespace 网络参数配置MQTT对接
             //扫描设备
             if (Da.Length >= 4 && Da.Length < 100)
             {
-                if(Da.Length >= 16 && Da.Substring(0, 4) == "0001" && Scanfalg)
+                if(Da.Length >= 16 && Da.Substring(0, 4) == "0001" && ScanFlag)
                 {
                     string key = Da.Substring(14, 2) + "-" + Utils.Utils.InsertFormat(Da.Substring(4, 10), 2, "-");
                     if(!DevList.ContainsKey(key)) DevList[key] = ((string)s).Split('$')[0];
@@ -415,7 +415,7 @@ namespace 网络参数配置MQTT对接
                             }
                             else
                             {
-                                Cmb_UdpDevID.Text = System.Text.Encoding.GetEncoding("GB2312").GetString(Utils.Utils.strToToHexByte(Da.Substring(362, Convert.ToInt32(Da.Substring(360, 2), 16) * 2)));
+                                Cmb_UdpDevID.Text = System.Text.Encoding.GetEncoding("GB2312").GetString(Utils.Utils.strToHexByte(Da.Substring(362, Convert.ToInt32(Da.Substring(360, 2), 16) * 2)));
                             }
 
                             Utils.Utils.AddText(Rt_DevTip, "设备ID：" + Cmb_UdpDevID.Text) ;
@@ -461,7 +461,7 @@ namespace 网络参数配置MQTT对接
                         if (Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 17, 17).Replace("-", "").Substring(0, 4) != "0090")
                         {
                             int Netlen = int.Parse(Da.Substring(200, 2), System.Globalization.NumberStyles.HexNumber);
-                            string Tbq = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToToHexByte(Da.Substring(202, Netlen * 2)));
+                            string Tbq = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToHexByte(Da.Substring(202, Netlen * 2)));
                             Utils.Utils.AddText(Rt_DevTip, "网络名称：" + Tbq);
                             Tb_UdpNetName.Text = Tbq;
                             int Passlen = int.Parse(Da.Substring(120, 2), System.Globalization.NumberStyles.HexNumber);
@@ -708,7 +708,7 @@ namespace 网络参数配置MQTT对接
                 ZdfFlatUI.ZMessageBox.Show("设备远程格式不正确，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
-            if (!Regex.IsMatch(Tb_UdpDevProt.Text, "^[1-9]\\d*$") || !Utils.Utils.IsMuber(Tb_UdpDevProt.Text, 1, 65535))
+            if (!Regex.IsMatch(Tb_UdpDevProt.Text, "^[1-9]\\d*$") || !Utils.Utils.IsNumber(Tb_UdpDevProt.Text, 1, 65535))
             {
                 ZdfFlatUI.ZMessageBox.Show("设备端口号格式不对，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
@@ -749,12 +749,12 @@ namespace 网络参数配置MQTT对接
                 ZdfFlatUI.ZMessageBox.Show("数据检测时间时间过大，时间范围0~255", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
-            if (!Utils.Utils.IsMuber(Cb_UdpDevHeartTime.Text, 0, 255))
+            if (!Utils.Utils.IsNumber(Cb_UdpDevHeartTime.Text, 0, 255))
             {
                 ZdfFlatUI.ZMessageBox.Show("心跳间隔时间格式不对，时间范围0~255", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }
-            if (CbIsReEnable.IsChecked == true && !Utils.Utils.IsMuber(TbReTime.Text, 0, 255))
+            if (CbIsReEnable.IsChecked == true && !Utils.Utils.IsNumber(TbReTime.Text, 0, 255))
             {
                 ZdfFlatUI.ZMessageBox.Show("定时重启时间格式不对，时间范围0~255", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
@@ -1390,7 +1390,7 @@ namespace 网络参数配置MQTT对接
                     }
                     else
                     {
-                        Cmb_UdpDevID.Text = System.Text.Encoding.GetEncoding("GB2312").GetString(Utils.Utils.strToToHexByte(data[13].Substring(6, Convert.ToInt32(data[13].Substring(4, 2), 16) * 2)));
+                        Cmb_UdpDevID.Text = System.Text.Encoding.GetEncoding("GB2312").GetString(Utils.Utils.strToHexByte(data[13].Substring(6, Convert.ToInt32(data[13].Substring(4, 2), 16) * 2)));
                     }
                 }
             }
@@ -1441,7 +1441,7 @@ namespace 网络参数配置MQTT对接
             }
             if (!string.IsNullOrEmpty(data[18]))
             {
-                string Tbq = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToToHexByte((data[18].Substring(6, int.Parse(data[18].Substring(4, 2),
+                string Tbq = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToHexByte((data[18].Substring(6, int.Parse(data[18].Substring(4, 2),
                           System.Globalization.NumberStyles.HexNumber) * 2))));
                 Tb_UdpNetName.Text = Tbq;
                 string NetPass = Utils.Utils.IsAscii(data[19].Substring(6, int.Parse(data[19].Substring(4, 2),
@@ -1466,15 +1466,15 @@ namespace 网络参数配置MQTT对接
         {
             if (Lb_DevList.SelectedIndex > -1)
             {
-                if(!Utils.Utils.IsMuber(Tb_LoraXindao.Text, 0, 25))
+                if(!Utils.Utils.IsNumber(Tb_LoraXindao.Text, 0, 25))
                 {
                     ZdfFlatUI.ZMessageBox.Show("信道范围填写错误！（0-25）", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 }
-                else if (!Utils.Utils.IsMuber(Tb_LoraMunber.Text, 0, 255))
+                else if (!Utils.Utils.IsNumber(Tb_LoraMunber.Text, 0, 255))
                 {
                     ZdfFlatUI.ZMessageBox.Show("开关路数填写错误！（0-255）", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 }
-                else if (!Utils.Utils.IsMuber(Cmb_LoraTbMunber.Text, 0, 255))
+                else if (!Utils.Utils.IsNumber(Cmb_LoraTbMunber.Text, 0, 255))
                 {
                     ZdfFlatUI.ZMessageBox.Show("同步次数填写错误！（0-255）", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 }

@@ -11,7 +11,7 @@ namespace 网络参数配置MQTT对接.Tests
         public void FrameWithSpacesBecomesBytesAndUpperCaseHex()
         {
             //GetUdpDevValue拼出的帧带空格与小写十六进制
-            byte[] bytes = Utils.Utils.strToToHexByte("01 aabbccddee 05" + "bb01" + "FFFF");
+            byte[] bytes = Utils.Utils.strToHexByte("01 aabbccddee 05" + "bb01" + "FFFF");
             Assert.Equal(new byte[] { 0x01, 0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0x05, 0xBB, 0x01, 0xFF, 0xFF }, bytes);
             Assert.Equal("01AABBCCDDEE05BB01FFFF", Utils.Utils.bytesToHex(bytes));
         }
@@ -33,7 +33,7 @@ namespace 网络参数配置MQTT对接.Tests
             Assert.Equal("www.a.com", Utils.Utils.HexToAscii("7777772E612E636F6D"));
             string hex = Utils.Utils.UTF8ToHex("无线网络1");
             Assert.Equal("E697A0E7BABFE7BD91E7BB9C31", hex);
-            Assert.Equal("无线网络1", Encoding.UTF8.GetString(Utils.Utils.strToToHexByte(hex)));
+            Assert.Equal("无线网络1", Encoding.UTF8.GetString(Utils.Utils.strToHexByte(hex)));
         }
 
         [Fact]
@@ -46,12 +46,12 @@ namespace 网络参数配置MQTT对接.Tests
         [Fact]
         public void IsMuberHoldsBothBoundsOnly()
         {
-            Assert.True(Utils.Utils.IsMuber("0", 0, 25));
-            Assert.True(Utils.Utils.IsMuber("25", 0, 25));
-            Assert.False(Utils.Utils.IsMuber("26", 0, 25));
-            Assert.False(Utils.Utils.IsMuber("-1", 0, 25));
-            Assert.False(Utils.Utils.IsMuber("ab", 0, 25));
-            Assert.False(Utils.Utils.IsMuber("", 0, 25));
+            Assert.True(Utils.Utils.IsNumber("0", 0, 25));
+            Assert.True(Utils.Utils.IsNumber("25", 0, 25));
+            Assert.False(Utils.Utils.IsNumber("26", 0, 25));
+            Assert.False(Utils.Utils.IsNumber("-1", 0, 25));
+            Assert.False(Utils.Utils.IsNumber("ab", 0, 25));
+            Assert.False(Utils.Utils.IsNumber("", 0, 25));
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace 网络参数配置MQTT对接.Utils
         }
 
         //十六进制字符串转字节数组，忽略空格
-        public static byte[] strToToHexByte(string hexString)
+        public static byte[] strToHexByte(string hexString)
         {
             hexString = hexString.Replace(" ", "");
             byte[] returnBytes = new byte[hexString.Length / 2];
@@ -68,7 +68,7 @@ namespace 网络参数配置MQTT对接.Utils
 
         public static string HexToAscii(string hex)
         {
-            return Encoding.ASCII.GetString(strToToHexByte(hex));
+            return Encoding.ASCII.GetString(strToHexByte(hex));
         }
 
         public static string UTF8ToHex(string str)
@@ -86,7 +86,7 @@ namespace 网络参数配置MQTT对接.Utils
         }
 
         //是否为min~max之间的整数
-        public static bool IsMuber(string str, int min, int max)
+        public static bool IsNumber(string str, int min, int max)
         {
             int value;
             return int.TryParse(str, out value) && value >= min && value <= max;
