@@ -447,11 +447,11 @@ namespace 网络参数配置MQTT对接
                     }else
                     {
                         Cb_DNSIsEnable.IsChecked = true;
-                        int Tbcod = Convert.ToInt32(Da.Substring(260, 2), 16);
-                        if(Tbcod <= 48)
-                            Tb_DnsService.Text = Utils.Utils.HexToAscii(Da.Substring(262, Tbcod*2));
+                        int Dnslen = Convert.ToInt32(Da.Substring(260, 2), 16);
+                        if(Dnslen <= 48)
+                            Tb_DnsService.Text = Utils.Utils.HexToAscii(Da.Substring(262, Dnslen*2));
                         else
-                            Tb_DnsService.Text = Utils.Utils.HexToAscii(Da.Substring(262, 96) + Da.Substring(424, (Tbcod-48) * 2));
+                            Tb_DnsService.Text = Utils.Utils.HexToAscii(Da.Substring(262, 96) + Da.Substring(424, (Dnslen-48) * 2));
                         Utils.Utils.AddText(Rt_DevTip, "域名：" + Tb_DnsService.Text);
                     }
 
@@ -461,9 +461,9 @@ namespace 网络参数配置MQTT对接
                         if (Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 17, 17).Replace("-", "").Substring(0, 4) != "0090")
                         {
                             int Netlen = int.Parse(Da.Substring(200, 2), System.Globalization.NumberStyles.HexNumber);
-                            string Tbq = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToHexByte(Da.Substring(202, Netlen * 2)));
-                            Utils.Utils.AddText(Rt_DevTip, "网络名称：" + Tbq);
-                            Tb_UdpNetName.Text = Tbq;
+                            string NetName = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToHexByte(Da.Substring(202, Netlen * 2)));
+                            Utils.Utils.AddText(Rt_DevTip, "网络名称：" + NetName);
+                            Tb_UdpNetName.Text = NetName;
                             int Passlen = int.Parse(Da.Substring(120, 2), System.Globalization.NumberStyles.HexNumber);
                             string NetPass = Utils.Utils.IsAscii(Da.Substring(122, Passlen * 2)) ? Utils.Utils.HexToAscii(Da.Substring(122, Passlen * 2)) : "解析错误";
                             Utils.Utils.AddText(Rt_DevTip, "网络密码：" + NetPass);
@@ -1441,9 +1441,9 @@ namespace 网络参数配置MQTT对接
             }
             if (!string.IsNullOrEmpty(data[18]))
             {
-                string Tbq = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToHexByte((data[18].Substring(6, int.Parse(data[18].Substring(4, 2),
+                string NetName = System.Text.Encoding.GetEncoding("UTF-8").GetString(Utils.Utils.strToHexByte((data[18].Substring(6, int.Parse(data[18].Substring(4, 2),
                           System.Globalization.NumberStyles.HexNumber) * 2))));
-                Tb_UdpNetName.Text = Tbq;
+                Tb_UdpNetName.Text = NetName;
                 string NetPass = Utils.Utils.IsAscii(data[19].Substring(6, int.Parse(data[19].Substring(4, 2),
                          System.Globalization.NumberStyles.HexNumber) * 2)) ? Utils.Utils.HexToAscii(data[19].Substring(6, int.Parse(data[19].Substring(4, 2),
                          System.Globalization.NumberStyles.HexNumber) * 2)) : "解析错误";
@@ -1480,20 +1480,20 @@ namespace 网络参数配置MQTT对接
                 }
                 else
                 {
-                    string Tip = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") + "FEFEFEFEFE001E01";
-                    Tip += Convert.ToString(Cmb_LoraA1B1.SelectedIndex, 16).PadLeft(2, '0');
-                    Tip += Convert.ToString(Cmb_LoraA2B2.SelectedIndex, 16).PadLeft(2, '0');
-                    Tip += Convert.ToString(Cmb_LoraA3B3.SelectedIndex, 16).PadLeft(2, '0');
-                    Tip += Convert.ToString(Cmb_Lora.SelectedIndex, 16).PadLeft(2, '0');
-                    Tip += Convert.ToString(int.Parse(Tb_LoraXindao.Text), 16).PadLeft(2, '0');
-                    Tip += Convert.ToString(int.Parse(Tb_LoraMunber.Text), 16).PadLeft(2, '0');
-                    if (Cmb_LoraType.SelectedIndex == 0) Tip += "01"; else if (Cmb_LoraType.SelectedIndex == 1) Tip += "02"; else if (Cmb_LoraType.SelectedIndex == 2) Tip += "04"; else if (Cmb_LoraType.SelectedIndex == 3) Tip += "08";
-                    Tip += Convert.ToString(Cmb_LoraTobu.SelectedIndex, 16).PadLeft(2, '0');
-                    Tip += Convert.ToString(int.Parse(Cmb_LoraTbMunber.Text), 16).PadLeft(2, '0');
-                    Tip += "0".PadRight(40, '0');
+                    string data = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") + "FEFEFEFEFE001E01";
+                    data += Convert.ToString(Cmb_LoraA1B1.SelectedIndex, 16).PadLeft(2, '0');
+                    data += Convert.ToString(Cmb_LoraA2B2.SelectedIndex, 16).PadLeft(2, '0');
+                    data += Convert.ToString(Cmb_LoraA3B3.SelectedIndex, 16).PadLeft(2, '0');
+                    data += Convert.ToString(Cmb_Lora.SelectedIndex, 16).PadLeft(2, '0');
+                    data += Convert.ToString(int.Parse(Tb_LoraXindao.Text), 16).PadLeft(2, '0');
+                    data += Convert.ToString(int.Parse(Tb_LoraMunber.Text), 16).PadLeft(2, '0');
+                    if (Cmb_LoraType.SelectedIndex == 0) data += "01"; else if (Cmb_LoraType.SelectedIndex == 1) data += "02"; else if (Cmb_LoraType.SelectedIndex == 2) data += "04"; else if (Cmb_LoraType.SelectedIndex == 3) data += "08";
+                    data += Convert.ToString(Cmb_LoraTobu.SelectedIndex, 16).PadLeft(2, '0');
+                    data += Convert.ToString(int.Parse(Cmb_LoraTbMunber.Text), 16).PadLeft(2, '0');
+                    data += "0".PadRight(40, '0');
                     ReadFlag = true;
                     ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), (string)"");
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)Tip);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
                 }
             }
             else
@@ -1505,15 +1505,15 @@ namespace 网络参数配置MQTT对接
         {
             if (Lb_DevList.SelectedIndex > -1)
             {
-                string Tip = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") + "FEFEFEFEFE001E01";
-                Tip += Cmb485A1B1.SelectedIndex == 0 ? "20" : Convert.ToString(Cmb485A1B1.SelectedIndex, 16).PadLeft(2, 'A');
-                Tip += Convert.ToString(Cmb485A2B2.SelectedIndex + 1, 16).PadLeft(2, 'A'); 
-                Tip += Cmb485A3B3.SelectedIndex == 0 ? "20" : Convert.ToString(Cmb485A3B3.SelectedIndex, 16).PadLeft(2, 'A');
-                Tip += "0".PadRight(74, '0');
+                string data = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") + "FEFEFEFEFE001E01";
+                data += Cmb485A1B1.SelectedIndex == 0 ? "20" : Convert.ToString(Cmb485A1B1.SelectedIndex, 16).PadLeft(2, 'A');
+                data += Convert.ToString(Cmb485A2B2.SelectedIndex + 1, 16).PadLeft(2, 'A'); 
+                data += Cmb485A3B3.SelectedIndex == 0 ? "20" : Convert.ToString(Cmb485A3B3.SelectedIndex, 16).PadLeft(2, 'A');
+                data += "0".PadRight(74, '0');
 
                 ReadFlag = true;
                 ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), (string)"");
-                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)Tip);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
             }
             else
             {
@@ -1525,11 +1525,11 @@ namespace 网络参数配置MQTT对接
         {
             if (Lb_DevList.SelectedIndex > -1)
             {
-                string Tip = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") +
+                string data = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") +
                     "FE FE FE FE FE 00 1E 02"+ "00".PadLeft(58, '0');
                 ReadFlag = true;
                 ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), (string)"");
-                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)Tip);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
             }
             else
             {
