@@ -59,7 +59,7 @@ namespace 网络参数配置MQTT对接
             InitializeComponent();
             Get_PcIp();
             devDatas = Utils.Utils.Devices;
-            if (devDatas == null) devDatas = new System.Collections.Generic.List<DevData>();
+            if (devDatas == null) devDatas = new List<DevData>();
             foreach (DevData dev in devDatas)
             {
                 CmbDevDataName.Items.Add(dev.Name);
@@ -167,7 +167,7 @@ namespace 网络参数配置MQTT对接
                 if (UdpreadThread != null) UdpreadThread.Abort();
                 if (UdpClient != null) UdpClient.Close();
                 Debug.WriteLine(Cmb_UdpNetIp.SelectedItem.ToString());
-                UdpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(Cmb_UdpNetIp.SelectedItem.ToString()), (Int32)60001));
+                UdpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(Cmb_UdpNetIp.SelectedItem.ToString()), 60001));
                 UdpreadThread = new Thread(new ThreadStart(UdpRecvThread));
                 UdpreadThread.Start();
             }
@@ -293,32 +293,32 @@ namespace 网络参数配置MQTT对接
                     //IP地址
                     string data = Convert.ToInt64(Da.Substring(80, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(82, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(84, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(86, 2), 16).ToString();
                     Tb_UdpDevIp.Text = data;
-                    Utils.Utils.AddText(Rt_DevTip, "设备IP：" + Tb_UdpDevIp.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "设备IP：" + Tb_UdpDevIp.Text);
                     //端口号
                     data = Convert.ToInt64(Da.Substring(18, 2) + Da.Substring(16, 2), 16).ToString();
                     Tb_UdpDevProt.Text = data;
-                    Utils.Utils.AddText(Rt_DevTip, "设备端口号：" + Tb_UdpDevProt.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "设备端口号：" + Tb_UdpDevProt.Text);
                     //远程IP
                     data = Convert.ToInt64(Da.Substring(88, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(90, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(92, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(94, 2), 16).ToString();
                     Tb_UdpDevTargetIp.Text = data;
-                    Utils.Utils.AddText(Rt_DevTip, "远程IP：" + Tb_UdpDevTargetIp.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "远程IP：" + Tb_UdpDevTargetIp.Text);
                     //网关
                     data = Convert.ToInt64(Da.Substring(96, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(98, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(100, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(102, 2), 16).ToString();
                     Tb_UdpDevGateway.Text = data;
-                    Utils.Utils.AddText(Rt_DevTip, "网关地址：" + Tb_UdpDevGateway.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "网关地址：" + Tb_UdpDevGateway.Text);
 
                     //子网掩码
                     data = Convert.ToInt64(Da.Substring(104, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(106, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(108, 2), 16).ToString() + "." + Convert.ToInt64(Da.Substring(110, 2), 16).ToString();
                     Tb_UdpDevMask.Text = data;
-                    Utils.Utils.AddText(Rt_DevTip, "子网掩码：" + Tb_UdpDevMask.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "子网掩码：" + Tb_UdpDevMask.Text);
 
                     //工作模式
-                    Utils.Utils.AddText(Rt_DevTip, "工作模式：" + Cmb_UdpWorkType.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "工作模式：" + Cmb_UdpWorkType.Text);
 
                     //MAC
                     data = Da.Substring(120, 2) + "-" + Da.Substring(122, 2) + "-" + Da.Substring(112, 2) + "-" + Da.Substring(114, 2) + "-" + Da.Substring(116, 2) + "-" + Da.Substring(118, 2);
                     Cmb_UdpDevMac.Text = Da.Substring(112, 2) + Da.Substring(114, 2) + Da.Substring(116, 2) + Da.Substring(118, 2);
-                    Utils.Utils.AddText(Rt_DevTip, "MAC地址：" + Cmb_UdpDevMac.Text.ToString());
+                    Utils.Utils.AddText(Rt_DevTip, "MAC地址：" + Cmb_UdpDevMac.Text);
 
                     //是否打开心跳包
                     if (Da.Substring(504, 2) == "00")
@@ -422,8 +422,8 @@ namespace 网络参数配置MQTT对接
                         }
                     }
                     catch (Exception) { }
-                    if ((Convert.ToInt32(Da.Substring(12, 2), 16) < 3)) Cmb_UdpDevQos.SelectedIndex = (Convert.ToInt32(Da.Substring(12, 2), 16));
-                    if ((Convert.ToInt32(Da.Substring(14, 2), 16) < 2)) Cmb_UdpDevRetain.SelectedIndex = (Convert.ToInt32(Da.Substring(14, 2), 16));
+                    if (Convert.ToInt32(Da.Substring(12, 2), 16) < 3) Cmb_UdpDevQos.SelectedIndex = Convert.ToInt32(Da.Substring(12, 2), 16);
+                    if (Convert.ToInt32(Da.Substring(14, 2), 16) < 2) Cmb_UdpDevRetain.SelectedIndex = Convert.ToInt32(Da.Substring(14, 2), 16);
                     Utils.Utils.AddText(Rt_DevTip, "Qos:" + Cmb_UdpDevQos.Text);
                     Utils.Utils.AddText(Rt_DevTip, "Retain:" + Cmb_UdpDevRetain.Text);
 
@@ -663,7 +663,7 @@ namespace 网络参数配置MQTT对接
             SendParam(ref DevSetEndFlag, "保存", data[20]);
         }
         #endregion
-        private string[] GetUdpDevValue(string Mac)
+        private string[] GetUdpDevValue(string mac)
         {
             string[] data = new string[26];
             if (!(Cmb_UdpWorkType.SelectedIndex != 0 && Cmb_UdpWorkType.SelectedIndex != 1 && Cmb_UdpWorkType.SelectedIndex != 3) || Cmb_UdpWorkType.SelectedIndex == 5)
@@ -678,7 +678,6 @@ namespace 网络参数配置MQTT对接
                 ZdfFlatUI.ZMessageBox.Show("设备IP无效，请修改后重试", "错误提示", ZdfFlatUI.EnumPromptType.Error);
                 return data;
             }           
-            string mac = Mac;
             //判断数据是否合法
             if (!Regex.IsMatch(Tb_UdpDevIp.Text, @"^((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})(\.((2(5[0-5]|[0-4]\d))|[0-1]?\d{1,2})){3}$"))
             {
@@ -875,7 +874,7 @@ namespace 网络参数配置MQTT对接
             if (Rb_UdpStatic.IsChecked == true) sendata = "00"; else sendata = "01";
             data[1] = "01" + mac + "09" + sendata + "FFFFFF";
             //设备IP
-            string[] ip = Tb_UdpDevIp.Text.ToString().Split('.');
+            string[] ip = Tb_UdpDevIp.Text.Split('.');
             if (Convert.ToString(int.Parse(ip[0]), 16).Length == 1) sendata = "0" + Convert.ToString(int.Parse(ip[0]), 16); else sendata = Convert.ToString(int.Parse(ip[0]), 16);
             if (Convert.ToString(int.Parse(ip[1]), 16).Length == 1) sendata = sendata + "0" + Convert.ToString(int.Parse(ip[1]), 16); else sendata += Convert.ToString(int.Parse(ip[1]), 16);
             if (Convert.ToString(int.Parse(ip[2]), 16).Length == 1) sendata = sendata + "0" + Convert.ToString(int.Parse(ip[2]), 16); else sendata += Convert.ToString(int.Parse(ip[2]), 16);
@@ -1107,12 +1106,11 @@ namespace 网络参数配置MQTT对接
         {
             if (Lb_DevList.SelectedIndex > -1)
             {
-                string data = "";
                 ReadParmFlag = true;
                 string Maccod= Utils.Utils.AsciiToHex(Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 17, 17).Replace("-", ""));
-                data = "33 BB" + Maccod + "BB 33";//获取参数
+                string data = "33 BB" + Maccod + "BB 33";//获取参数
 
-                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), data);
                 ThreadPool.QueueUserWorkItem(new WaitCallback(ReadDelay), 2000);
             }
             else
@@ -1492,8 +1490,8 @@ namespace 网络参数配置MQTT对接
                     data += Convert.ToString(int.Parse(Cmb_LoraTbMunber.Text), 16).PadLeft(2, '0');
                     data += "0".PadRight(40, '0');
                     ReadFlag = true;
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), (string)"");
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), "");
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), data);
                 }
             }
             else
@@ -1512,8 +1510,8 @@ namespace 网络参数配置MQTT对接
                 data += "0".PadRight(74, '0');
 
                 ReadFlag = true;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), (string)"");
-                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), "");
+                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), data);
             }
             else
             {
@@ -1528,8 +1526,8 @@ namespace 网络参数配置MQTT对接
                 string data = "01 " + Lb_DevList.SelectedItem.ToString().Substring(Lb_DevList.SelectedItem.ToString().Length - 14, 14).Replace("-", " ") +
                     "FE FE FE FE FE 00 1E 02"+ "00".PadLeft(58, '0');
                 ReadFlag = true;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), (string)"");
-                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), (string)data);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(ReadFalse), "");
+                ThreadPool.QueueUserWorkItem(new WaitCallback(UdpSend), data);
             }
             else
             {
