@@ -17,7 +17,7 @@ namespace 网络参数配置MQTT对接
     public partial class MainWindow : Window
     {
         //UDP网络变量
-        public delegate void RefleshUI(object data);
+        public delegate void RefreshUI(object data);
         private UdpClient UdpClient;
         private Thread UdpreadThread;
         private bool SendCharFlag = false;
@@ -141,9 +141,9 @@ namespace 网络参数配置MQTT对接
         //Tip
         private void delegateUIUdpTip(object s)
         {
-            Tb_UdpTip.Dispatcher.Invoke(new RefleshUI(RefleshUdpTip), s);
+            Tb_UdpTip.Dispatcher.Invoke(new RefreshUI(RefreshUdpTip), s);
         }
-        private void RefleshUdpTip(object s)
+        private void RefreshUdpTip(object s)
         {
             Tb_UdpTip.Text = (string)s;
         }
@@ -179,7 +179,7 @@ namespace 网络参数配置MQTT对接
         }
         private void UDPUpdateUI(object s)
         {
-            this.Dispatcher.Invoke(new RefleshUI(UDPAll), s);
+            this.Dispatcher.Invoke(new RefreshUI(UDPAll), s);
         }
         private void UDPAll(object s)
         {

@@ -11,7 +11,7 @@ namespace NetworkModule
 {
     class Program
     {
-        private static byte[] key = { 0x01, 0xAA, 0xBB, 0xCC, 0xDD, 0xEE };//类型T与MAC M1~M5
+        private static byte[] typeMac = { 0x01, 0xAA, 0xBB, 0xCC, 0xDD, 0xEE };//类型T与MAC M1~M5
         private static readonly byte[] block = new byte[256];//参数区
         private static readonly byte[] loraBlock = new byte[29];//Lora/485参数区
         private static byte[] mqttFrame;//最后一次设置的MQTT帧
@@ -20,37 +20,37 @@ namespace NetworkModule
         {
             if (args.Length > 0)
             {
-                key = Enumerable.Range(0, 6).Select(i => Convert.ToByte(args[0].Substring(i * 2, 2), 16)).ToArray();
+                typeMac = Enumerable.Range(0, 6).Select(i => Convert.ToByte(args[0].Substring(i * 2, 2), 16)).ToArray();
             }
-            byte[] keyText = Encoding.ASCII.GetBytes(BitConverter.ToString(key).Replace("-", ""));
+            byte[] typeMacText = Encoding.ASCII.GetBytes(BitConverter.ToString(typeMac).Replace("-", ""));
             mqttFrame = new byte[623];
             mqttFrame[0] = 0x44;
             mqttFrame[1] = 0xAA;
-            Array.Copy(keyText, 0, mqttFrame, 2, 12);
+            Array.Copy(typeMacText, 0, mqttFrame, 2, 12);
 
             UdpClient udp = new UdpClient(60000);
-            Console.WriteLine("模块 " + BitConverter.ToString(key) + " 监听UDP 60000");
+            Console.WriteLine("模块 " + BitConverter.ToString(typeMac) + " 监听UDP 60000");
             while (true)
             {
                 IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
                 byte[] frame = udp.Receive(ref remote);
                 Console.WriteLine(remote + " -> " + BitConverter.ToString(frame));
-                byte[] answer = Answer(frame, keyText);
+                byte[] answer = Answer(frame, typeMacText);
                 if (answer == null) continue;
                 udp.Send(answer, answer.Length, remote);
                 Console.WriteLine(remote + " <- " + BitConverter.ToString(answer));
             }
         }
 
-        private static byte[] Answer(byte[] frame, byte[] keyText)
+        private static byte[] Answer(byte[] frame, byte[] typeMacText)
         {
             //扫描
             if (frame.Length == 5 && frame.All(b => b == 0))
             {
-                return new byte[] { 0x00, 0x01 }.Concat(key.Skip(1)).Concat(key.Take(1)).ToArray();
+                return new byte[] { 0x00, 0x01 }.Concat(typeMac.Skip(1)).Concat(typeMac.Take(1)).ToArray();
             }
             //MQTT参数设置与读取
-            if (frame.Length >= 16 && frame.Skip(2).Take(12).SequenceEqual(keyText))
+            if (frame.Length >= 16 && frame.Skip(2).Take(12).SequenceEqual(typeMacText))
             {
                 if (frame[0] == 0x44 && frame[1] == 0xAA)
                 {
@@ -59,7 +59,7 @@ namespace NetworkModule
                 }
                 if (frame[0] == 0x33 && frame[1] == 0xBB) return mqttFrame;
             }
-            if (frame.Length < 8 || frame[0] != 0x01 || !frame.Skip(1).Take(5).SequenceEqual(key.Skip(1))) return null;
+            if (frame.Length < 8 || frame[0] != 0x01 || !frame.Skip(1).Take(5).SequenceEqual(typeMac.Skip(1))) return null;
             byte c = frame[6];
             byte[] p = frame.Skip(7).ToArray();
             switch (c)
