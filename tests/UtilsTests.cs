@@ -44,7 +44,7 @@ namespace 网络参数配置MQTT对接.Tests
         }
 
         [Fact]
-        public void IsMuberHoldsBothBoundsOnly()
+        public void IsNumberHoldsBothBoundsOnly()
         {
             Assert.True(Utils.Utils.IsNumber("0", 0, 25));
             Assert.True(Utils.Utils.IsNumber("25", 0, 25));
